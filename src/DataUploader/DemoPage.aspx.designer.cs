@@ -1,0 +1,7 @@
+namespace DataUploader
+{
+    public partial class DemoPage
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
