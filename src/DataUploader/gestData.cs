@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data.Odbc;
 using System.Text;
+using System.Web;
 
 namespace DataUploader
 {
@@ -9,7 +10,7 @@ namespace DataUploader
 	{
 		static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
-		public static GestData proc = new GestData();
+		public static GestData proc { get { return new GestData(); } }
 
 		protected OdbcConnection conn;
 
@@ -49,7 +50,7 @@ namespace DataUploader
                                         FROM TESDOCUM
                                         WHERE (INT(TESDOCUM.NUMERO) > ({1}))
                                             AND (TESDOCUM.TIPOPROTOC IN ('OC', 'DC', 'PR'))
-                                        ORDER BY TESDOCUM.NUMERO
+                                        ORDER BY INT(TESDOCUM.NUMERO)
                                         FETCH FIRST {0} ROWS ONLY
                                         ", _maxDocs, numeroFrom);
 
@@ -72,7 +73,7 @@ namespace DataUploader
 							{
 								try
 								{
-									_rDoc[i] = reader.GetString(i).Trim().Replace(" ", "+");
+									_rDoc[i] = reader.GetString(i).Trim();
 								}
 								catch
 								{
@@ -81,6 +82,7 @@ namespace DataUploader
 							}
 
 							//recupero fields Cli
+							_rCli = new string[12];
 							_rCli[0] = _rDoc[12];
 
 							string _commandoCli = @"SELECT CLIFO.CODICE, CLIFO.RAGIONESOC, CLIFO.COFI, 
@@ -106,7 +108,7 @@ namespace DataUploader
 											{
 												try
 												{
-													_rCli[i] = readerCli.GetString(i).Trim().Replace(" ", "+");
+													_rCli[i] = readerCli.GetString(i).Trim();
 												}
 												catch
 												{
@@ -167,7 +169,7 @@ namespace DataUploader
                                         FROM TESDOCUM
                                         WHERE (INT(TESDOCUM.NUMERO) > ({1}))
                                             AND (TESDOCUM.TIPOPROTOC IN ('OC', 'DC', 'PR'))
-                                        ORDER BY TESDOCUM.NUMERO
+                                        ORDER BY INT(TESDOCUM.NUMERO)
                                         FETCH FIRST {0} ROWS ONLY
                                         ", _maxDocs, (numeroFrom - num2reload));
 
@@ -190,7 +192,7 @@ namespace DataUploader
 							{
 								try
 								{
-									_rDoc[i] = reader.GetString(i).Trim().Replace(" ", "+");
+									_rDoc[i] = reader.GetString(i).Trim();
 								}
 								catch
 								{
@@ -199,6 +201,7 @@ namespace DataUploader
 							}
 
 							//recupero fields Cli
+							_rCli = new string[12];
 							_rCli[0] = _rDoc[12];
 
 							string _commandoCli = @"SELECT CLIFO.CODICE, CLIFO.RAGIONESOC, CLIFO.COFI, 
@@ -224,7 +227,7 @@ namespace DataUploader
 											{
 												try
 												{
-													_rCli[i] = readerCli.GetString(i).Trim().Replace(" ", "+");
+													_rCli[i] = readerCli.GetString(i).Trim();
 												}
 												catch
 												{
@@ -303,7 +306,7 @@ namespace DataUploader
 							{
 								try
 								{
-									_rDoc[i] = reader.GetString(i).Trim().Replace(" ", "+");
+									_rDoc[i] = reader.GetString(i).Trim();
 								}
 								catch
 								{
@@ -341,7 +344,7 @@ namespace DataUploader
 							{
 								try
 								{
-									_rCli[i] = readerCli.GetString(i).Trim().Replace(" ", "+");
+									_rCli[i] = readerCli.GetString(i).Trim();
 								}
 								catch
 								{
@@ -375,6 +378,7 @@ namespace DataUploader
 
 			try
 			{
+				rDoc = Array.ConvertAll(rDoc, HttpUtility.UrlEncode);
 				_res = String.Format("{0}?TIPOPROTOC={1}&NUMERO={2}&ESERPROTOC={3}&NUMEPROTOC={4}&DATAPROTOC={5}&ESERRIFERI={6}&NUMERIFERI={7}&TIPORIFERI={8}&DATARIFERI={9}&NUMEDOCRIF={10}&DATADOCRIF={11}&ESERCOLLEG={12}&CLI_FOR={13}&DESTINATAR={14}&RGSOC_DEST={15}&INDIR_DEST={16}&LOCAL_DEST={17}&CAP_DEST={18}&ULT_AGG={19}&ANNOTAZION={20}",
 					ConfigurationManager.AppSettings["remoteDocUrl"], rDoc[0], rDoc[1], rDoc[2], rDoc[3], rDoc[4], rDoc[5], rDoc[6], rDoc[7], rDoc[8], rDoc[9], rDoc[10], rDoc[11], rDoc[12], rDoc[13], rDoc[14], rDoc[15], rDoc[16], rDoc[17], rDoc[18], rDoc[19]);
 			}
@@ -392,6 +396,7 @@ namespace DataUploader
 
 			try
 			{
+				rCli = Array.ConvertAll(rCli, HttpUtility.UrlEncode);
 				_res = String.Format("{0}?CodCliente={1}&RagSoc={2}&CodFis={3}&Tel={4}&Cell={5}&EnableSMS={6}&Email={7}&Indir={8}&Cap={9}&Localita={10}&Prov={11}&Note={12}",
 					ConfigurationManager.AppSettings["remoteCliUrl"], rCli[0], rCli[1], rCli[2], rCli[3], rCli[4], rCli[5], rCli[6], rCli[7], rCli[8], rCli[9], rCli[10], rCli[11]);
 			}

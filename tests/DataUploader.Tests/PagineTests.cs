@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xunit;
 
@@ -91,6 +92,10 @@ namespace DataUploader.Tests
 			string arrivi = Arrivi("SyncDoc.aspx?DOC=OC000901&Anno=2026");
 			Assert.Contains("/cli?CodCliente=T0001&", arrivi);
 			Assert.Contains("/doc?TIPOPROTOC=OC&NUMERO=1000001&", arrivi);
+
+			//richieste contemporanee, ognuna con la sua connessione
+			string[] pagine = Task.WhenAll(Enumerable.Range(0, 8).Select(i => new HttpClient().GetStringAsync(http.BaseAddress + "SyncDoc.aspx?DOC=OC000901&Anno=2026&DemoMode=true"))).Result;
+			Assert.All(pagine, p => Assert.Contains("NUMERO=1000001&amp;", p));
 		}
 
 		[Fact]
@@ -100,7 +105,7 @@ namespace DataUploader.Tests
 			Documento("OC", 9000001, "000903", "2026", "T0003");
 			Pagina("SyncDoc.aspx?DOC=OC000903&Anno=2026");
 			int n = UltimoRemoto();
-			Sql($"DELETE FROM TESDOCUM WHERE NUMERO > '{n}'");
+			Sql($"DELETE FROM TESDOCUM WHERE INT(NUMERO) > {n}");
 			Documento("DC", n + 1, "000904", "2026", "T0003");
 			Documento("XX", n + 2, "000905", "2026", "T0003");
 			Documento("PR", n + 3, "000906", "2026", "T0003");
@@ -121,7 +126,7 @@ namespace DataUploader.Tests
 		{
 			Cliente("T0004", "Neri", "");
 			for (int i = 1; i <= 6; i++)
-				Documento("OC", 2000000 + i, "00091" + i, "2026", "T0004");
+				Documento("OC", 2000000 + i, "00091" + i, "2026", i == 5 ? "T0404" : "T0004"); //T0404 non in CLIFO
 
 			//oltre lastNum - Num2Reload, al massimo Num2Reload + 1
 			string demo = Pagina("ResyncLastDocs.aspx?DemoMode=true&lastNum=2000004&Num2Reload=2");
@@ -129,12 +134,21 @@ namespace DataUploader.Tests
 			Assert.Contains("NUMERO=2000003&", demo);
 			Assert.Contains("NUMERO=2000005&", demo);
 			Assert.DoesNotContain("NUMERO=2000006&", demo);
+			Assert.Contains("CodCliente=T0404&RagSoc=&", demo);
 
 			string arrivi = Arrivi("ResyncLastDocs.aspx?lastNum=2000004&Num2Reload=2");
 			Assert.Contains("NUMERO=2000003&", arrivi);
 			Assert.Contains("NUMERO=2000005&", arrivi);
 
 			Assert.Contains($"ultimo NUMERO: {UltimoRemoto()}<br/>", Pagina("ResyncLastDocs.aspx?DemoMode=true"));
+
+			//ordine numerico anche tra numeri di lunghezza diversa
+			Documento("OC", 9999999, "000917", "2026", "T0004");
+			Documento("OC", 10000000, "000918", "2026", "T0004");
+			Documento("OC", 10000001, "000919", "2026", "T0004");
+			demo = Pagina("ResyncLastDocs.aspx?DemoMode=true&lastNum=9999999&Num2Reload=1");
+			Assert.Contains("NUMERO=9999999&", demo);
+			Assert.DoesNotContain("NUMERO=10000001&", demo);
 		}
 
 		[Fact]
@@ -162,15 +176,17 @@ namespace DataUploader.Tests
 		}
 
 		[Fact]
-		public void Cliente_SpaziComePiuEdEnableSMSSeHaCellulare()
+		public void Campi_CodificatiNellUrlEdEnableSMSSeHaCellulare()
 		{
-			Cliente("T0005", "Mario Rossi srl", "333 1234567");
+			Cliente("T0005", "Mario Rossi & C. srl", "333 1234567");
 			Cliente("T0006", "Luigi", "");
 			Documento("OC", 3000001, "000921", "2026", "T0005");
 			Documento("OC", 3000002, "000922", "2026", "T0006");
+			Sql("UPDATE TESDOCUM SET ANNOTAZION = 'nota #1 + 2' WHERE NUMERO = '3000001'");
 
 			string conCell = Pagina("SyncDoc.aspx?DOC=OC000921&Anno=2026&DemoMode=true");
-			Assert.Contains("RagSoc=Mario+Rossi+srl&", conCell);
+			Assert.Contains("RagSoc=Mario+Rossi+%26+C.+srl&", conCell);
+			Assert.Contains("ANNOTAZION=nota+%231+%2b+2", conCell);
 			Assert.Contains("Cell=333+1234567&EnableSMS=1&", conCell);
 			Assert.Contains("Cell=&EnableSMS=0&", Pagina("SyncDoc.aspx?DOC=OC000922&Anno=2026&DemoMode=true"));
 		}
