@@ -37,7 +37,7 @@ namespace DataUploader
 			string[] _res = new string[_maxDocs * 2];
 
 			string[] _rDoc = new string[20];
-			string[] _rCli = new string[12];
+			string[] _rCli;
 
 			string _commando = String.Format(@"SELECT 
                                             TESDOCUM.TIPOPROTOC, TESDOCUM.NUMERO, TESDOCUM.ESERPROTOC, 
@@ -156,7 +156,7 @@ namespace DataUploader
 			string[] _res = new string[_maxDocs * 2];
 
 			string[] _rDoc = new string[20];
-			string[] _rCli = new string[12];
+			string[] _rCli;
 
 			string _commando = String.Format(@"SELECT 
                                             TESDOCUM.TIPOPROTOC, TESDOCUM.NUMERO, TESDOCUM.ESERPROTOC, 
