@@ -24,8 +24,7 @@ namespace DataUploader
 		private void setupConnString()
 		{
 			conn = new OdbcConnection();
-			string _cs = ConfigurationManager.AppSettings["connString"];
-			conn.ConnectionString = _cs;
+			conn.ConnectionString = ConfigurationManager.AppSettings["connString"];
 		}
 
 		public string[] getNewDocsUrls(int numeroFrom)
