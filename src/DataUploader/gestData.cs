@@ -36,7 +36,6 @@ namespace DataUploader
 			string[] _res = new string[_maxDocs * 2];
 
 			string[] _rDoc = new string[20];
-			string[] _rCli;
 
 			string _commando = String.Format(@"SELECT 
                                             TESDOCUM.TIPOPROTOC, TESDOCUM.NUMERO, TESDOCUM.ESERPROTOC, 
@@ -81,7 +80,7 @@ namespace DataUploader
 							}
 
 							//recupero fields Cli
-							_rCli = new string[12];
+							string[] _rCli = new string[12];
 							_rCli[0] = _rDoc[12];
 
 							string _commandoCli = @"SELECT CLIFO.CODICE, CLIFO.RAGIONESOC, CLIFO.COFI, 
@@ -155,7 +154,6 @@ namespace DataUploader
 			string[] _res = new string[_maxDocs * 2];
 
 			string[] _rDoc = new string[20];
-			string[] _rCli;
 
 			string _commando = String.Format(@"SELECT 
                                             TESDOCUM.TIPOPROTOC, TESDOCUM.NUMERO, TESDOCUM.ESERPROTOC, 
@@ -200,7 +198,7 @@ namespace DataUploader
 							}
 
 							//recupero fields Cli
-							_rCli = new string[12];
+							string[] _rCli = new string[12];
 							_rCli[0] = _rDoc[12];
 
 							string _commandoCli = @"SELECT CLIFO.CODICE, CLIFO.RAGIONESOC, CLIFO.COFI, 
